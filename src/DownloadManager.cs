@@ -41,7 +41,7 @@ namespace SWTOR_Predownloader
             List<string> versionFilePaths = new List<string>();
             foreach(string versionFilePath in filePaths)
             {
-                string fileName = versionFilePath.Split('\\').Last();
+                string fileName = Path.GetFileName(versionFilePath);
                 if (fileName.Contains("_test_"))
                 {
                     if (DownloadPTS == true)

@@ -295,7 +295,7 @@ namespace SWTOR_Predownloader
                     }
                 }
                 
-                string driveLetter = directoryText.Text.Substring(0, 3);
+                string driveLetter = Path.GetPathRoot(directoryText.Text);
                 long bytesAvailable = 0;
                 foreach(DriveInfo drive in DriveInfo.GetDrives())
                 {

@@ -20,7 +20,7 @@ namespace SWTOR_Predownloader
         {
             _Path = path;
             _IsPTS = usePTS;
-            Name = path.Split('\\').Last();
+            Name = Path.GetFileName(path);
             if (Name.ToLower() == "version.txt")
             {
                 _IsClient = true;
