@@ -138,7 +138,7 @@ namespace SWTOR_Predownloader
                                 }
                             }
                         }
-                        catch (WebException)
+                        catch (WebException error) when (error.Status == WebExceptionStatus.ProtocolError)
                         {
                             nextVersionNotFound = true;
                             if(part == 1)

@@ -20,6 +20,7 @@ namespace SWTOR_Predownloader
         protected List<KeyValuePair<Uri, string>> _DownloadQueue;
         protected WebClient _Downloader;
         protected long LastBytesReceieve;
+        protected int _RetryCount;
         private DateTime LastUpdate;
 
         public MainWindow()
@@ -218,6 +219,10 @@ namespace SWTOR_Predownloader
                 else
                 {
                     UpdateProgressPercentage(0);
+                    if (arg != null && arg.Error != null)
+                    {
+                        AddStringToConsole("\n" + arg.Error.Message);
+                    }
 
                     directoryText.Enabled = true;
                     directoryText_TextChanged(this, null);
@@ -299,7 +304,7 @@ namespace SWTOR_Predownloader
                 long bytesAvailable = 0;
                 foreach(DriveInfo drive in DriveInfo.GetDrives())
                 {
-                    if(drive.Name == driveLetter && drive.IsReady == true)
+                    if(string.Equals(drive.Name, driveLetter, StringComparison.OrdinalIgnoreCase) && drive.IsReady == true)
                     {
                         bytesAvailable = drive.AvailableFreeSpace; // the amount of free space available on the drive, in bytes
                     }
@@ -385,7 +390,7 @@ namespace SWTOR_Predownloader
             else
             {
                 TimeSpan diff = System.DateTime.Now - LastUpdate;
-                if (diff.Seconds < 1)
+                if (diff.TotalSeconds < 1)
                 {
                     return;
                 }
@@ -397,9 +402,9 @@ namespace SWTOR_Predownloader
                 LastUpdate = System.DateTime.Now;
 
                 long kbPerSecond;
-                if (diff.Seconds > 0)
+                if (diff.TotalSeconds > 0)
                 {
-                    kbPerSecond = bytesDifference / 1024 / diff.Seconds;
+                    kbPerSecond = bytesDifference / 1024 / (long)diff.TotalSeconds;
                 }
                 else
                 {
@@ -422,8 +427,9 @@ namespace SWTOR_Predownloader
             else
             {
 
-                if (args.Error != null)
+                if (args.Error != null && _RetryCount < 3)
                 {
+                    _RetryCount++;
                     AddStringToConsole("\nDownload failed: " + args.Error.Message + "\nRetrying..");
 
                     KeyValuePair<Uri, string> pair = _DownloadQueue[0];
@@ -433,6 +439,11 @@ namespace SWTOR_Predownloader
                 }
                 else
                 {
+                    if (args.Error != null)
+                    {
+                        AddStringToConsole("\nDownload failed: " + args.Error.Message + "\nSkipping " + _DownloadQueue[0].Key);
+                    }
+                    _RetryCount = 0;
                     _DownloadQueue.RemoveAt(0);
                     if (_DownloadQueue.Count > 0)
                     {

@@ -92,6 +92,7 @@ namespace SWTOR_Predownloader.Tests
             byte[] first = _Cdn.AddPart("patch/live_gfx/live_gfx_5to6/live_gfx_5to6.z01", 70000);
             byte[] second = _Cdn.AddPart("patch/live_gfx/live_gfx_5to6/live_gfx_5to6.z02", 300);
             byte[] next = _Cdn.AddPart("patch/live_gfx/live_gfx_6to7/live_gfx_6to7.z01", 200);
+            _Cdn.AddPart("patch/live_gfx/live_gfx_6to7/live_gfx_6to7.z02", 200);
             byte[] client = _Cdn.AddPart("patch/swtor/retailclient_swtor/retailclient_swtor_100to101/retailclient_swtor_100to101.z01", 100);
             _Cdn.AddPart("patch/live_gfx_test/live_gfx_test_5to6/live_gfx_test_5to6.z01", 100);
 
@@ -100,17 +101,23 @@ namespace SWTOR_Predownloader.Tests
                 form.Show();
                 form.Controls["directoryText"].Text = folder;
                 ((Button)form.Controls["buttonLive"]).PerformClick();
-                Control label = form.Controls["downloadLabel"];
+                Control label = form.Controls["downloadLabel"], console = form.Controls["Console"];
                 DateTime deadline = DateTime.Now.AddSeconds(60);
                 while (label.Text != "Download Status: Done" && DateTime.Now < deadline)
                 {
                     Application.DoEvents();
+                    if (console.Text.Contains("Have to download"))
+                    {
+                        // the CDN withdraws a part after the check: its download fails for good
+                        File.Delete(Path.Combine(_Cdn.Folder, "patch/live_gfx/live_gfx_6to7/live_gfx_6to7.z02"));
+                    }
                 }
 
                 Assert.Equal("Download Status: Done", label.Text);
                 Assert.Equal(first, File.ReadAllBytes(folder + "live_gfx_5to6/live_gfx_5to6.z01"));
                 Assert.Equal(second, File.ReadAllBytes(folder + "live_gfx_5to6/live_gfx_5to6.z02"));
                 Assert.Equal(next, File.ReadAllBytes(folder + "live_gfx_6to7/live_gfx_6to7.z01"));
+                Assert.Contains("\nSkipping http://cdn-patch.swtor.com/patch/live_gfx/live_gfx_6to7/live_gfx_6to7.z02", console.Text);
                 Assert.Equal(client, File.ReadAllBytes(folder + "retailclient_swtor_100to101/retailclient_swtor_100to101.z01"));
                 Assert.False(Directory.Exists(folder + "live_gfx_test_5to6"));
                 Assert.True(form.Controls["buttonLive"].Enabled);
