@@ -19,7 +19,7 @@ namespace SWTOR_Predownloader
         protected DownloadManager _DownloadManager;
         protected List<KeyValuePair<Uri, string>> _DownloadQueue;
         protected WebClient _Downloader;
-        protected long LastBytesReceieve;
+        protected long LastBytesReceived;
         protected int _RetryCount;
         private DateTime LastUpdate;
 
@@ -379,11 +379,11 @@ namespace SWTOR_Predownloader
 
         private void downloaderProgressChanged(object sender, DownloadProgressChangedEventArgs args)
         {
-            if (LastBytesReceieve == 0 || args.BytesReceived < LastBytesReceieve)
+            if (LastBytesReceived == 0 || args.BytesReceived < LastBytesReceived)
             {
                 LastUpdate = System.DateTime.Now;
                 UpdateProgressPercentage(args.ProgressPercentage);
-                LastBytesReceieve = args.BytesReceived;
+                LastBytesReceived = args.BytesReceived;
                 string str = "Download Progress: {0}%, {1}MB of {2}MB";
                 UpdateLabelText(string.Format(str, args.ProgressPercentage, args.BytesReceived / 1024 / 1024, args.TotalBytesToReceive / 1024 / 1024));
             }
@@ -397,8 +397,8 @@ namespace SWTOR_Predownloader
 
                 UpdateProgressPercentage(args.ProgressPercentage);
 
-                long bytesDifference = args.BytesReceived - LastBytesReceieve;
-                LastBytesReceieve = args.BytesReceived;
+                long bytesDifference = args.BytesReceived - LastBytesReceived;
+                LastBytesReceived = args.BytesReceived;
                 LastUpdate = System.DateTime.Now;
 
                 long kbPerSecond;
